@@ -8,6 +8,7 @@ using Xunit;
 public class PostActionMoveTests : IDisposable
 {
     static readonly XNamespace pc = "http://www.pellenix.com/namespaces/pubcore";
+    const string Plugin = "pellenix.publisher.plugins.PostActionMove";
     readonly string dir = Directory.CreateTempSubdirectory().FullName;
 
     public void Dispose() => Directory.Delete(dir, true);
@@ -17,7 +18,7 @@ public class PostActionMoveTests : IDisposable
             new XElement(pc + "assembly", new XAttribute("class", cls)),
             new XElement(pc + "options", new XElement(pc + "option", new XAttribute("key", key), text))))));
 
-    static XDocument Job(string folder) => Job("pellenix.publisher.plugins.PostActionMove", "", folder);
+    static XDocument Job(string folder) => Job(Plugin, "", folder);
 
     string Source()
     {
@@ -89,7 +90,7 @@ public class PostActionMoveTests : IDisposable
     public void FolderInKeyAttributeIsUsed()
     {
         string source = Source(), dest = Path.Combine(dir, "out");
-        Assert.True(Run(Job("pellenix.publisher.plugins.PostActionMove", dest, ""), source, out _));
+        Assert.True(Run(Job(Plugin, dest, ""), source, out _));
         Assert.True(File.Exists(Path.Combine(dest, "doc.txt")));
     }
 }
