@@ -165,7 +165,7 @@ namespace pellenix.publisher.plugins
                 XAttribute attType = extern_elem.Safe(x => x.Element(m_pc + "assembly")).Safe(x => x.Attribute("class"));
                 // Only the first extern whose class names this plug-in is used; later matches are
                 // ignored.
-                if (attType != null && attType.Value.ToString().Equals("pellenix.publisher.plugins.PostActionMove"))
+                if (attType != null && attType.Value.Equals("pellenix.publisher.plugins.PostActionMove"))
                 {
                     xelOptions = extern_elem.Safe(x => x.Element(m_pc + "options"));
                     break;
